@@ -489,8 +489,7 @@ namespace DnAndroidParser
         /// </summary>
         private static string GetTokenText(string text, ref XmlTagValueFormat xmlTagValueFormat)
         {
-            // A single-character value "\"" passes both checks; Substring(1, -1) would then throw.
-            if (text.StartsWith("\"") && text.EndsWith("\""))
+            if (text.Length > 1 && text.StartsWith("\"") && text.EndsWith("\""))
             {
                 text = text.Substring(1, text.Length - 2);
                 xmlTagValueFormat = XmlTagValueFormat.InsideQuotes;
@@ -498,6 +497,7 @@ namespace DnAndroidParser
             else if (text.ContainsUnescapedApostrophe())
             {
                 xmlTagValueFormat = XmlTagValueFormat.Bad;
+                return text;
             }
             else if (text.Contains(@"\'") || text.Contains("\\\""))
             {
@@ -505,8 +505,6 @@ namespace DnAndroidParser
                 xmlTagValueFormat = XmlTagValueFormat.EscapedSigns;
             }
 
-            // This runs even after Bad is set, so Bad | EscapedNewLine = 0x04 no longer equals
-            // Bad.
             if (text.Contains(@"\n"))
             {
                 xmlTagValueFormat |= XmlTagValueFormat.EscapedNewLine;
