@@ -14,6 +14,8 @@ namespace DnAndroidParser.Example
     {
         private static AddInComponent _addIn;
         private static CPAIApplicationTools _tools;
+        private static string _source, _target;
+        private static int _sourceId, _targetId;
 
         private static int Main(string[] args)
         {
@@ -22,11 +24,14 @@ namespace DnAndroidParser.Example
                 Console.Error.WriteLine("usage: mono DnAndroidParser.Example.exe SOURCE.xml SOURCE_LANGID TARGET_LANGID TRANSLATIONS.txt TARGET.xml");
                 return 2;
             }
-            string source = args[0], target = args[4];
-            int sourceId = int.Parse(args[1]), targetId = int.Parse(args[2]);
+            _source = args[0];
+            _target = args[4];
+            _sourceId = int.Parse(args[1]);
+            _targetId = int.Parse(args[2]);
             List<KeyValuePair<string, string>> translations = File.ReadAllLines(args[3])
-                .Where(line => line.Contains('\t'))
-                .Select(line => new KeyValuePair<string, string>(line.Substring(0, line.IndexOf('\t')), line.Substring(line.IndexOf('\t') + 1)))
+                .Select(line => line.Split(new[] { '\t' }, 2))
+                .Where(parts => parts.Length == 2)
+                .Select(parts => new KeyValuePair<string, string>(parts[0], parts[1]))
                 .ToList();
 
             _tools = new CPAIApplicationTools();
@@ -52,12 +57,12 @@ namespace DnAndroidParser.Example
             }
 
             // 3. verify and create
-            NewFile(source, sourceId, targetId, target, enmParsingTypes.eVerifyParsability, null);
-            CPAICustomFile created = NewFile(source, sourceId, targetId, target, enmParsingTypes.eCreateFile, null);
+            NewFile(enmParsingTypes.eVerifyParsability, null);
+            CPAICustomFile created = NewFile(enmParsingTypes.eCreateFile, null);
             Console.WriteLine("Tokens after create: {0}", created.Resources.Values.Sum(resource => resource.Tokens.Count));
 
             // 4. import, with each token's position in the source display
-            CPAICustomFile imported = NewFile(source, sourceId, targetId, target, enmParsingTypes.eImportTranslations, null);
+            CPAICustomFile imported = NewFile(enmParsingTypes.eImportTranslations, null);
             if (imported == null) return 1;
             CPAIResource strings = imported.Resources.Values.Single();
             List<CPAIResourceDisplay> displays = new List<CPAIResourceDisplay>();
@@ -89,13 +94,13 @@ namespace DnAndroidParser.Example
 
             // 5. target path
             string targetPath = null;
-            _addIn.Parser.QueryTargetPath(null, null, source, targetId, ref targetPath);
+            _addIn.Parser.QueryTargetPath(null, null, _source, _targetId, ref targetPath);
             Console.WriteLine("Target path: {0}", targetPath);
 
             // 6. generate the target
-            if (NewFile(source, sourceId, targetId, target, enmParsingTypes.eGenerateTarget, translations) == null) return 1;
-            Console.WriteLine("Target file {0}:", target);
-            Console.WriteLine(File.ReadAllText(target));
+            if (NewFile(enmParsingTypes.eGenerateTarget, translations) == null) return 1;
+            Console.WriteLine("Target file {0}:", _target);
+            Console.WriteLine(File.ReadAllText(_target));
             return 0;
         }
 
@@ -103,11 +108,10 @@ namespace DnAndroidParser.Example
         /// Parses the source as a new custom file; prints the code, the lines it wrote to the log
         /// and, for an error, its text (null then).
         /// </summary>
-        private static CPAICustomFile NewFile(string source, int sourceId, int targetId, string target, enmParsingTypes action,
-            List<KeyValuePair<string, string>> translations)
+        private static CPAICustomFile NewFile(enmParsingTypes action, List<KeyValuePair<string, string>> translations)
         {
-            CPAICustomFile file = new CPAICustomFile(source, sourceId, targetId, target, translations ?? new List<KeyValuePair<string, string>>());
-            long code = _addIn.Parser.ParseFile(source, action, file);
+            CPAICustomFile file = new CPAICustomFile(_source, _sourceId, _targetId, _target, translations ?? new List<KeyValuePair<string, string>>());
+            long code = _addIn.Parser.ParseFile(_source, action, file);
             Console.WriteLine("{0}: {1}", action, code);
             _tools.Log.ForEach(line => Console.WriteLine("Log: " + line));
             _tools.Log.Clear();
