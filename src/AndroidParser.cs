@@ -365,12 +365,15 @@ namespace DnAndroidParser
             foreach (string pluralForm in Constants.AllPluralForms)
             {
                 // During generation of the target language:
-                // skip plural forms that don't exist for the target language
+                // remove plural forms that don't exist for the target language
                 if (IsGeneratingTarget && !_targetPluralForms.Contains(pluralForm))
                 {
                     XElement xElementToDelete = items.FirstOrDefault(x => x.Attribute("quantity").Value == pluralForm);
                     if (xElementToDelete != null)
+                    {
                         Tools.WriteWarningLog(string.Format(Strings.wrnIgnoredUnsupportedPluralForm, pluralForm, ((IXmlLineInfo)xElementToDelete).LineNumber));
+                        xElementToDelete.Remove();
+                    }
                     continue;
                 }
 
@@ -405,7 +408,7 @@ namespace DnAndroidParser
                 // A form missing in source mode yields an empty-text token with a null element.
                 string tokenText = xElement2 == null ? string.Empty : xElement2.Value;
 
-                if (_sourcePluralForms.Contains(pluralForm) && xElement2 != null)
+                if (_sourcePluralForms != null && _sourcePluralForms.Contains(pluralForm) && xElement2 != null)
                 {
                     tokenText = xElement2.Value;
                 }

@@ -20,7 +20,7 @@ namespace DnAndroidParser
         internal const string errNoRootChildren = "The <resources> root of the source file has no child elements.";
 
         internal const string wrnBadXmlTagValueFormat = "Skipped the value '{0}' at line {1}: it holds an unescaped apostrophe.";
-        internal const string wrnIgnoredUnsupportedPluralForm = "Ignored the plural form '{0}' at line {1}: the target language does not use it.";
+        internal const string wrnIgnoredUnsupportedPluralForm = "Removed the plural form '{0}' at line {1}: the target language does not use it.";
         internal const string wrnBadTagName = "Removed {0}: only <{1}> is allowed here.";
         internal const string wrnWrongNumberAttributes = "Removed {0}: it must have exactly {1} attribute(s).";
         internal const string wrnBadAttributeName = "Removed an item whose {1} '{0}' is not one of: {2}.";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using Pass.AddIn.Core;
 using Pass.AddIn.Framework;
@@ -16,6 +17,9 @@ namespace DnAndroidParser.Components
         /// until then.
         /// </summary>
         public static CPAIApplicationTools StaticApplicationTools { get; private set; }
+
+        // The sized icons, keyed by id and size, are kept so that the handles given to the host stay valid.
+        private readonly Dictionary<string, Icon> _sizedIcons = new Dictionary<string, Icon>();
 
         // Initialize PI
         public override int Initialize(CPAIInit init, CPAIApplicationTools apptools, CPAIAddIn addin)
@@ -68,10 +72,11 @@ namespace DnAndroidParser.Components
 
             Size iconSize = bLarge ? new Size(32, 32) : new Size(16, 16);
             // Re-creating the icon picks the 32x32 or 16x16 image from the embedded resource; the
-            // handle stays valid only while this Icon object is alive.
-            icon = new Icon(icon, iconSize);
+            // handle stays valid only while this Icon object is alive, so it is kept.
+            string key = id + iconSize.Width;
+            if (!_sizedIcons.ContainsKey(key)) _sizedIcons[key] = new Icon(icon, iconSize);
 
-            return icon.Handle;
+            return _sizedIcons[key].Handle;
         }
     }
 }

@@ -35,9 +35,10 @@ namespace DnAndroidParser.Components
             string contextSourceFilePath = rawContextSourceFile as string;
             if (contextSourceFilePath != null)
             {
+                string tempFile = null;
                 try
                 {
-                    string tempFile = Path.GetTempFileName();
+                    tempFile = Path.GetTempFileName();
 
                     // try to make the xml formatted and do not throw an exception if it cannot be done the process can go on 
                     try
@@ -60,6 +61,7 @@ namespace DnAndroidParser.Components
                 catch (Exception)
                 {
                     // something bad has happened.. eg. source file path was modified after the token was read
+                    if (tempFile != null) File.Delete(tempFile);
                 }
             }
             

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -246,12 +247,18 @@ namespace DnAndroidParser.Tests
         [Fact]
         public void IconHandles_ForTheThreeIconsInBothSizes()
         {
+            List<IntPtr> handles = new List<IntPtr>();
             foreach (string id in new[] { "Android", "OldJava", "NewJava" })
             {
-                Assert.NotEqual(IntPtr.Zero, _host.AddIn.GetIconHandle(id, false));
-                Assert.NotEqual(IntPtr.Zero, _host.AddIn.GetIconHandle(id, true));
+                handles.Add(_host.AddIn.GetIconHandle(id, false));
+                handles.Add(_host.AddIn.GetIconHandle(id, true));
             }
             Assert.Equal(IntPtr.Zero, _host.AddIn.GetIconHandle("Other", true));
+
+            // The host uses the handles later, past a collection.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(new[] { 16, 32, 16, 32, 16, 32 }, handles.Select(handle => Icon.FromHandle(handle).Width));
         }
 
         // The rules the jobs rest on
