@@ -3,7 +3,7 @@ namespace DnAndroidParser
     internal class HighlightInfo
     {
         /// <summary>
-        /// The property names must equal the strings hidden in CustomPropertiesComponent and read
+        /// The token position property names, hidden in CustomPropertiesComponent and read
         /// in TextDisplayInfo.
         /// </summary>
         internal const string Line = "Line";

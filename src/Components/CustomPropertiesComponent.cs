@@ -24,9 +24,9 @@ namespace DnAndroidParser.Components
 
                 switch (propertyName)
                 {
-                    case "Line":
-                    case "Column":
-                    case "Length":
+                    case HighlightInfo.Line:
+                    case HighlightInfo.Column:
+                    case HighlightInfo.Length:
                         HideCustomProperty(propdefs, inx, propertyName);
                         break;
                     default:

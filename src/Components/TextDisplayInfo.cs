@@ -74,9 +74,9 @@ namespace DnAndroidParser.Components
 
         public int GetTokenTextPosition(CPAIToken token, ref int line, ref int col, ref int len)
         {
-            line = GetTextPosition(token, "Line");
-            col = GetTextPosition(token, "Column");
-            len = GetTextPosition(token, "Length");
+            line = GetTextPosition(token, HighlightInfo.Line);
+            col = GetTextPosition(token, HighlightInfo.Column);
+            len = GetTextPosition(token, HighlightInfo.Length);
 
             return 0;
         }
