@@ -174,11 +174,11 @@ namespace DnAndroidParser
 
             // The comment is carried forward and attached to the next string tag as its hint.
             // Array and plural tags neither use it nor clear it.
-            foreach (XNode xObject in _xDocument.Root.Nodes())
+            foreach (XNode xNode in _xDocument.Root.Nodes())
             {
-                if (xObject.NodeType == XmlNodeType.Element)
+                if (xNode.NodeType == XmlNodeType.Element)
                 {
-                    XElement xElement = xObject as XElement;
+                    XElement xElement = xNode as XElement;
 
                     if (xElement != null)
                     {
@@ -201,9 +201,9 @@ namespace DnAndroidParser
                     }
                 }
 
-                if (xObject.NodeType == XmlNodeType.Comment)
+                if (xNode.NodeType == XmlNodeType.Comment)
                 {
-                    XComment xComment = xObject as XComment;
+                    XComment xComment = xNode as XComment;
 
                     if (xComment != null)
                     {
@@ -377,73 +377,73 @@ namespace DnAndroidParser
                     continue;
                 }
 
-                XElement xElement2 = items.FirstOrDefault(x => x.Attribute("quantity").Value == pluralForm);
+                XElement pluralItem = items.FirstOrDefault(x => x.Attribute("quantity").Value == pluralForm);
 
                 // missing items are added (as empty 'item' tags) during target language generation
-                if (xElement2 == null)
+                if (pluralItem == null)
                 {
                     if (IsGeneratingTarget)
                     {
                         // The new item is empty. Its token still gets added and translated below
                         // and its value is set.
-                        xElement2 = new XElement("item", new XAttribute("quantity", pluralForm));
+                        pluralItem = new XElement("item", new XAttribute("quantity", pluralForm));
 
                         if (lastItem != null)
                         {
-                            lastItem.AddAfterSelf(xElement2);
+                            lastItem.AddAfterSelf(pluralItem);
                         }
                         else
                         {
-                            xElement.AddFirst(xElement2);
+                            xElement.AddFirst(pluralItem);
                         }
                     }
                 }
                 else
                 {
-                    lastItem = xElement2;
+                    lastItem = pluralItem;
                 }
 
-                string tokenName2 = tokenName + "." + pluralForm;
+                string pluralTokenName = tokenName + "." + pluralForm;
 
                 // A form missing in source mode yields an empty-text token with a null element.
-                string tokenText = xElement2 == null ? string.Empty : xElement2.Value;
+                string itemText = pluralItem == null ? string.Empty : pluralItem.Value;
 
-                if (_sourcePluralForms != null && _sourcePluralForms.Contains(pluralForm) && xElement2 != null)
+                if (_sourcePluralForms != null && _sourcePluralForms.Contains(pluralForm) && pluralItem != null)
                 {
-                    tokenText = xElement2.Value;
+                    itemText = pluralItem.Value;
                 }
 
                 // determine the value
                 XmlTagValueFormat detectedXmlTagValueFormat = XmlTagValueFormat.Normal;
-                string tokenText2 = GetTokenText(tokenText, ref detectedXmlTagValueFormat);
+                string tokenText = GetTokenText(itemText, ref detectedXmlTagValueFormat);
 
                 // A Bad value with no element cannot occur because "" is never Bad; the null check
                 // guards the line-info cast.
-                if (detectedXmlTagValueFormat == XmlTagValueFormat.Bad && xElement2 != null)
+                if (detectedXmlTagValueFormat == XmlTagValueFormat.Bad && pluralItem != null)
                 {
-                    Tools.WriteWarningLog(string.Format(Strings.wrnBadXmlTagValueFormat, xElement2.Value, ((IXmlLineInfo)xElement2).LineNumber));
+                    Tools.WriteWarningLog(string.Format(Strings.wrnBadXmlTagValueFormat, pluralItem.Value, ((IXmlLineInfo)pluralItem).LineNumber));
                     continue;
                 }
 
                 // add token
                 CPAIToken currToken = resource.GetToken(0, true);
-                currToken.SetProperty(enmTokenProperties.Key, tokenName2);
-                currToken.SetProperty(enmTokenProperties.SourceText, tokenText2);
+                currToken.SetProperty(enmTokenProperties.Key, pluralTokenName);
+                currToken.SetProperty(enmTokenProperties.SourceText, tokenText);
 
                 // highlight info
-                currToken.SetHighlightInfo(xElement2);
+                currToken.SetHighlightInfo(pluralItem);
 
                 resource.HandleToken();
 
-                if (!IsGeneratingTarget || xElement2 == null)
+                if (!IsGeneratingTarget || pluralItem == null)
                 {
                     continue;
                 }
 
                 string newValue = (string)currToken.GetProperty(enmTokenProperties.SourceText, PropSelectionType.FinalValue);
 
-                xElement2.Value = GetXmlTagText(newValue, detectedXmlTagValueFormat);
-                lastItem = xElement2;
+                pluralItem.Value = GetXmlTagText(newValue, detectedXmlTagValueFormat);
+                lastItem = pluralItem;
             }
         }
 
@@ -617,11 +617,11 @@ namespace DnAndroidParser
                 {
                     if (node.NodeType == XmlNodeType.Element)
                     {
-                        XElement xElement2 = node as XElement;
+                        XElement childElement = node as XElement;
 
-                        if (xElement2 != null && !exceptedElementTagNames.Contains(xElement2.Name.LocalName))
+                        if (childElement != null && !exceptedElementTagNames.Contains(childElement.Name.LocalName))
                         {
-                            Tools.WriteWarningLog(string.Format(Strings.wrnUnexpectedTagName, xElement2, string.Join(", ", exceptedElementTagNames)));
+                            Tools.WriteWarningLog(string.Format(Strings.wrnUnexpectedTagName, childElement, string.Join(", ", exceptedElementTagNames)));
                             return true;
                         }
                     }
