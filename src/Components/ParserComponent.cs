@@ -77,8 +77,7 @@ namespace DnAndroidParser.Components
 
         public override int QueryTargetPath(string par, string projectpath, string srcpath, int langid, ref string result)
         {
-            string srcfilename = Path.GetFileName(srcpath);
-            string srcfile_namenoext = Path.GetFileNameWithoutExtension(srcfilename);
+            string srcfile_namenoext = Path.GetFileNameWithoutExtension(srcpath);
             string srcfile_directory = Path.GetDirectoryName(srcpath);
             string dirname = Path.GetFileName(srcfile_directory);
 
@@ -101,7 +100,7 @@ namespace DnAndroidParser.Components
             }
 
             string[] splittedLangCode = langCode.Split('-');
-            bool isRegionSpecified = langCode.Split('-').Length == 2;
+            bool isRegionSpecified = splittedLangCode.Length == 2;
             // Example: "pt-BR" gives "values-pt-rBR" and "de" gives "values-de". Codes with three
             // or more parts fall to the second format unchanged.
             string endDir = isRegionSpecified ? string.Format("values-{0}-r{1}", splittedLangCode[0], splittedLangCode[1]) : string.Format("values-{0}", langCode);

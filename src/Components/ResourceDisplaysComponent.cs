@@ -27,10 +27,10 @@ namespace DnAndroidParser.Components
             return 0;
         }
 
-        public override IPAINetStandardResourceInfo GetStandardResourceInfo(CPAIResource resoure, int displayId)
+        public override IPAINetStandardResourceInfo GetStandardResourceInfo(CPAIResource resource, int displayId)
         {
             // Every display id gets a text view of the source file.
-            return new TextDisplayInfo(resoure, ((Pass.AddIn.Framework.AddInComponent)AddInInstance).PAIAddIn);
+            return new TextDisplayInfo(resource, ((Pass.AddIn.Framework.AddInComponent)AddInInstance).PAIAddIn);
         }
         #endregion
     }

@@ -31,8 +31,7 @@ namespace DnAndroidParser.Components
         public int GetData(ref string filepath, ref bool bTemporary)
         {
             // copy the source file of the string list to a temporary file
-            object rawContextSourceFile = _resource.GetStringList().GetFileOptions().GetProperty((CustFileProperty)(-2));
-            string contextSourceFilePath = rawContextSourceFile as string;
+            string contextSourceFilePath = _resource.GetStringList().GetFileOptions().GetProperty((CustFileProperty)(-2)) as string;
             if (contextSourceFilePath != null)
             {
                 string tempFile = null;
